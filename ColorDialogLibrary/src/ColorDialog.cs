@@ -7,7 +7,7 @@ namespace ColorDialogLibrary
 
     [ComImport]
     [TypeLibType(TypeLibTypeFlags.FCanCreate | TypeLibTypeFlags.FControl)]
-    [ClassInterface(((System.Int16)(0)))]
+    [ClassInterface(ClassInterfaceType.None)]
     [ComSourceInterfaces(typeof(ColorDialogEvents))]
     [Guid("06666549-69A7-447F-B7BA-FF40FD6D4EC0")]
     public class ColorDialogClass : IColorDialog, ColorDialog, ColorDialogEvents_Event
@@ -187,7 +187,7 @@ namespace ColorDialogLibrary
 
     [ComImport]
     [TypeLibType(TypeLibTypeFlags.FDispatchable)]
-    [InterfaceType(((System.Int16)(2)))]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [Guid("8F9A4906-0B82-4B19-AA44-18B061B634B6")]
     public interface ColorDialogEvents
     {
