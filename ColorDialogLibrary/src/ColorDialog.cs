@@ -233,12 +233,10 @@ namespace ColorDialogLibrary
 
         private void Init()
         {
-            UCOMIConnectionPoint tmp = null;
             // This GUID must stay equal to the Guid on ColorDialogEvents, or FindConnectionPoint
             // looks up a different event interface.
-            Guid tmpGUID = new Guid("{8F9A4906-0B82-4B19-AA44-18B061B634B6}");
-            m_ConnectionPointContainer.FindConnectionPoint(ref tmpGUID, out tmp);
-            m_ConnectionPoint = tmp;
+            Guid eventsGuid = new Guid("{8F9A4906-0B82-4B19-AA44-18B061B634B6}");
+            m_ConnectionPointContainer.FindConnectionPoint(ref eventsGuid, out m_ConnectionPoint);
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -253,15 +251,13 @@ namespace ColorDialogLibrary
                     Init();
                 }
 
-                ColorDialogEvents_SinkHelper tmp = new ColorDialogEvents_SinkHelper();
-                int tmpdwCookie = 0;
+                ColorDialogEvents_SinkHelper sinkHelper = new ColorDialogEvents_SinkHelper();
                 // Advise runs before the delegate is set, so an OnApply arriving in between
                 // reaches a sink whose delegate is still null and is dropped by the null check in
                 // OnApply.
-                m_ConnectionPoint.Advise(tmp, out tmpdwCookie);
-                tmp.m_OnApplyDelegate = handler;
-                tmp.m_dwCookie = tmpdwCookie;
-                m_aEventSinkHelpers.Add(tmp);
+                m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
+                sinkHelper.m_OnApplyDelegate = handler;
+                m_aEventSinkHelpers.Add(sinkHelper);
             }
         }
 
@@ -277,13 +273,13 @@ namespace ColorDialogLibrary
                 int count = m_aEventSinkHelpers.Count;
                 for (int index = 0; index < count; ++index)
                 {
-                    ColorDialogEvents_SinkHelper tmp = (ColorDialogEvents_SinkHelper)m_aEventSinkHelpers[index];
+                    ColorDialogEvents_SinkHelper sinkHelper = (ColorDialogEvents_SinkHelper)m_aEventSinkHelpers[index];
                     // Only the first sink holding an equal delegate is removed. A handler added
                     // twice needs two removes, and a handler never added is ignored.
-                    if ((tmp.m_OnApplyDelegate != null) && (tmp.m_OnApplyDelegate.Equals(handler)))
+                    if ((sinkHelper.m_OnApplyDelegate != null) && (sinkHelper.m_OnApplyDelegate.Equals(handler)))
                     {
                         m_aEventSinkHelpers.RemoveAt(index);
-                        m_ConnectionPoint.Unadvise(tmp.m_dwCookie);
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                         // count was read before RemoveAt, so 1 means the last sink just went.
                         // Clearing both fields makes the next add_OnApply call Init again for a
                         // fresh connection point and list.

@@ -31,9 +31,9 @@ namespace ColorDialogLibrary
                 if (m_ConnectionPoint == null)
                     return;
 
-                foreach (ColorDialogEvents_SinkHelper tmp in m_aEventSinkHelpers)
+                foreach (ColorDialogEvents_SinkHelper sinkHelper in m_aEventSinkHelpers)
                 {
-                    m_ConnectionPoint.Unadvise(tmp.m_dwCookie);
+                    m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                 }
                 m_ConnectionPoint = null;
                 m_aEventSinkHelpers = null;
