@@ -283,10 +283,9 @@ namespace AxColorDialogLibrary
 
         public virtual void OnApply()
         {
-            System.EventArgs args = new System.EventArgs();
             // The wrapper, not this multicaster, is passed as sender so subscribers see the form
             // control that raised the event.
-            parent.RaiseOnOnApply(parent, args);
+            parent.RaiseOnOnApply(parent, new System.EventArgs());
         }
     }
 }
