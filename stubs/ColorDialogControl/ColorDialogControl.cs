@@ -16,7 +16,7 @@ namespace Stubs
 
     public class ColorDialogControl : IColorDialog, UCOMIConnectionPointContainer, UCOMIConnectionPoint
     {
-        private static readonly Guid EventsIid = new Guid("8F9A4906-0B82-4B19-AA44-18B061B634B6");
+        private static readonly Guid EventsIid = typeof(ColorDialogEvents).GUID;
 
         private readonly Dictionary<int, ColorDialogEvents> sinks = new Dictionary<int, ColorDialogEvents>();
         private int lastCookie;
